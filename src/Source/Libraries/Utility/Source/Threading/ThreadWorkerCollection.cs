@@ -1,0 +1,58 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+
+namespace TrackIt.Utility.Threading
+{
+  public sealed class ThreadWorkerCollection : List<ThreadWorker>
+  {
+    #region Methods
+    public WaitHandle[] StartThreads()
+    {
+      return ThreadingHelper.StartThreads(this);
+    }
+    public WaitHandle[] StartPooledThreads()
+    {
+      return ThreadingHelper.StartPooledThreads(this);
+    }
+    #endregion
+
+    #region Events (AllWorkerThreadsFinishedEvent)
+    private EventHandler<AllThreadsFinishedEventArgs> _allWorkerThreadsFinishedEvent;
+    public event EventHandler<AllThreadsFinishedEventArgs> AllWorkerThreadsFinishedEvent
+    {
+      add
+      {
+        EventHandler<AllThreadsFinishedEventArgs> waitEvent = _allWorkerThreadsFinishedEvent;
+        EventHandler<AllThreadsFinishedEventArgs> assumed;
+        do
+        {
+          assumed = waitEvent;
+          EventHandler<AllThreadsFinishedEventArgs> combined = (EventHandler<AllThreadsFinishedEventArgs>)Delegate.Combine(assumed, value);
+          waitEvent = Interlocked.CompareExchange(ref _allWorkerThreadsFinishedEvent, combined, assumed);
+        }
+        while (waitEvent != assumed);
+      }
+      remove
+      {
+        EventHandler<AllThreadsFinishedEventArgs> waitEvent = _allWorkerThreadsFinishedEvent;
+        EventHandler<AllThreadsFinishedEventArgs> assumed;
+        do
+        {
+          assumed = waitEvent;
+          EventHandler<AllThreadsFinishedEventArgs> combined = (EventHandler<AllThreadsFinishedEventArgs>)Delegate.Remove(assumed, value);
+          waitEvent = Interlocked.CompareExchange(ref _allWorkerThreadsFinishedEvent, combined, assumed);
+        }
+        while (waitEvent != assumed);
+      }
+    }
+    public void NotifyAllThreadsFinished(AllThreadsFinishedEventArgs args)
+    {
+      if (_allWorkerThreadsFinishedEvent != null)
+      {
+        _allWorkerThreadsFinishedEvent(this, args);
+      }
+    }
+    #endregion
+  }
+}

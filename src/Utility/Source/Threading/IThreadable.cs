@@ -1,0 +1,7 @@
+namespace TrackIt.Utility.Threading
+{
+  public interface IThreadable
+  {
+    void Run(ThreadWorker threadWorker);
+  }
+}
