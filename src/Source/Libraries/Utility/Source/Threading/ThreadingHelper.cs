@@ -35,24 +35,24 @@ namespace TrackIt.Utility.Threading
       WorkerThreadsWaiter workersWaiter = new WorkerThreadsWaiter();
       WaitHandle[] waits = new WaitHandle[workers.Count];
 
+      // Save a reference to all of the clients that we are handling here.
+      workersWaiter.Workers = workers;
+
       Int32 i = 0;
       foreach (ThreadWorker worker in workers)
       {
         if (worker != null)
         {
-          // Create a thread instance for the client.
-          WorkerThread workerThread = CreatePooledWorkerThread(worker);
           // Add us to receive the method callback notification when the threa has been completed.
           worker.WorkerThreadFinishedEvent += new EventHandler<ThreadFinishedEventArgs>(workersWaiter.OnSingleWorkerThreadFinished);
+          // Create a thread instance for the client.
+          WorkerThread workerThread = CreatePooledWorkerThread(worker);
           // Add thread's awake handle to array so the caller can wait until each and everyone of them have been probed.
           waits[i] = workerThread.AwakeHandle;
           // Maintain array index.
           i++;
         }
       }
-
-      // Save a reference to all of the clients that we are handling here.
-      workersWaiter.Workers = workers;
 
       ThreadPool.QueueUserWorkItem(new WaitCallback(workersWaiter.Start));
 
@@ -73,24 +73,24 @@ namespace TrackIt.Utility.Threading
       WorkerThreadsWaiter  workersWaiter = new WorkerThreadsWaiter();
       WaitHandle[] waits = new WaitHandle[workers.Count];
 
+      // Save a reference to all of the clients that we are handling here.
+      workersWaiter.Workers = workers;
+
       Int32 i = 0;
       foreach (ThreadWorker worker in workers)
       {
         if (worker != null)
         {
-          // Create a thread instance for the client.
-          WorkerThread  workerThread = CreateWorkerThread(worker);
           // Add us to receive the method callback notification when the threa has been completed.
           worker.WorkerThreadFinishedEvent += new EventHandler<ThreadFinishedEventArgs>(workersWaiter.OnSingleWorkerThreadFinished);
+          // Create a thread instance for the client.
+          WorkerThread  workerThread = CreateWorkerThread(worker);
           // Add thread's awake handle to array so the caller can wait until each and everyone of them have been probed.
           waits[i] = workerThread.AwakeHandle;
           // Maintain array index.
           i++;
         }
       }
-
-      // Save a reference to all of the clients that we are handling here.
-      workersWaiter.Workers = workers;
 
       // Finally start
       ThreadPool.QueueUserWorkItem(new WaitCallback(workersWaiter.Start));
