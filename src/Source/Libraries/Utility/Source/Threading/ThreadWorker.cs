@@ -207,27 +207,27 @@ namespace TrackIt.Utility.Threading
     {
       add
       {
-        EventHandler<ThreadFinishedEventArgs> waitEvent = _threadFinishedEvent;
+        EventHandler<ThreadFinishedEventArgs> current = _threadFinishedEvent;
         EventHandler<ThreadFinishedEventArgs> assumed;
         do
         {
-          assumed = waitEvent;
+          assumed = current;
           EventHandler<ThreadFinishedEventArgs> combined = (EventHandler<ThreadFinishedEventArgs>)Delegate.Combine(assumed, value);
-          waitEvent = Interlocked.CompareExchange(ref _threadFinishedEvent, combined, assumed);
+          current = Interlocked.CompareExchange(ref _threadFinishedEvent, combined, assumed);
         }
-        while (waitEvent != assumed);
+        while (current != assumed);
       }
       remove
       {
-        EventHandler<ThreadFinishedEventArgs> waitEvent = _threadFinishedEvent;
+        EventHandler<ThreadFinishedEventArgs> current = _threadFinishedEvent;
         EventHandler<ThreadFinishedEventArgs> assumed;
         do
         {
-          assumed = waitEvent;
-          EventHandler<ThreadFinishedEventArgs> combined = (EventHandler<ThreadFinishedEventArgs>)Delegate.Remove(assumed, value);
-          waitEvent = Interlocked.CompareExchange(ref _threadFinishedEvent, combined, assumed);
+          assumed = current;
+          EventHandler<ThreadFinishedEventArgs> remaining = (EventHandler<ThreadFinishedEventArgs>)Delegate.Remove(assumed, value);
+          current = Interlocked.CompareExchange(ref _threadFinishedEvent, remaining, assumed);
         }
-        while (waitEvent != assumed);
+        while (current != assumed);
       }
     }
     public void NotifyWorkerThreadFinished(ThreadFinishedEventArgs args)
@@ -243,27 +243,27 @@ namespace TrackIt.Utility.Threading
     {
       add
       {
-        EventHandler<ThreadFinishedEventArgs> waitEvent = _threadAbortedEvent;
+        EventHandler<ThreadFinishedEventArgs> current = _threadAbortedEvent;
         EventHandler<ThreadFinishedEventArgs> assumed;
         do
         {
-          assumed = waitEvent;
+          assumed = current;
           EventHandler<ThreadFinishedEventArgs> combined = (EventHandler<ThreadFinishedEventArgs>)Delegate.Combine(assumed, value);
-          waitEvent = Interlocked.CompareExchange(ref _threadAbortedEvent, combined, assumed);
+          current = Interlocked.CompareExchange(ref _threadAbortedEvent, combined, assumed);
         }
-        while (waitEvent != assumed);
+        while (current != assumed);
       }
       remove
       {
-        EventHandler<ThreadFinishedEventArgs> waitEvent = _threadAbortedEvent;
+        EventHandler<ThreadFinishedEventArgs> current = _threadAbortedEvent;
         EventHandler<ThreadFinishedEventArgs> assumed;
         do
         {
-          assumed = waitEvent;
-          EventHandler<ThreadFinishedEventArgs> combined = (EventHandler<ThreadFinishedEventArgs>)Delegate.Remove(assumed, value);
-          waitEvent = Interlocked.CompareExchange(ref _threadAbortedEvent, combined, assumed);
+          assumed = current;
+          EventHandler<ThreadFinishedEventArgs> remaining = (EventHandler<ThreadFinishedEventArgs>)Delegate.Remove(assumed, value);
+          current = Interlocked.CompareExchange(ref _threadAbortedEvent, remaining, assumed);
         }
-        while (waitEvent != assumed);
+        while (current != assumed);
       }
     }
     public void NotifyWorkerThreadAborted(ThreadFinishedEventArgs args)

@@ -23,27 +23,27 @@ namespace TrackIt.Utility.Threading
     {
       add
       {
-        EventHandler<AllThreadsFinishedEventArgs> waitEvent = _allWorkerThreadsFinishedEvent;
+        EventHandler<AllThreadsFinishedEventArgs> current = _allWorkerThreadsFinishedEvent;
         EventHandler<AllThreadsFinishedEventArgs> assumed;
         do
         {
-          assumed = waitEvent;
+          assumed = current;
           EventHandler<AllThreadsFinishedEventArgs> combined = (EventHandler<AllThreadsFinishedEventArgs>)Delegate.Combine(assumed, value);
-          waitEvent = Interlocked.CompareExchange(ref _allWorkerThreadsFinishedEvent, combined, assumed);
+          current = Interlocked.CompareExchange(ref _allWorkerThreadsFinishedEvent, combined, assumed);
         }
-        while (waitEvent != assumed);
+        while (current != assumed);
       }
       remove
       {
-        EventHandler<AllThreadsFinishedEventArgs> waitEvent = _allWorkerThreadsFinishedEvent;
+        EventHandler<AllThreadsFinishedEventArgs> current = _allWorkerThreadsFinishedEvent;
         EventHandler<AllThreadsFinishedEventArgs> assumed;
         do
         {
-          assumed = waitEvent;
-          EventHandler<AllThreadsFinishedEventArgs> combined = (EventHandler<AllThreadsFinishedEventArgs>)Delegate.Remove(assumed, value);
-          waitEvent = Interlocked.CompareExchange(ref _allWorkerThreadsFinishedEvent, combined, assumed);
+          assumed = current;
+          EventHandler<AllThreadsFinishedEventArgs> remaining = (EventHandler<AllThreadsFinishedEventArgs>)Delegate.Remove(assumed, value);
+          current = Interlocked.CompareExchange(ref _allWorkerThreadsFinishedEvent, remaining, assumed);
         }
-        while (waitEvent != assumed);
+        while (current != assumed);
       }
     }
     public void NotifyAllThreadsFinished(AllThreadsFinishedEventArgs args)
