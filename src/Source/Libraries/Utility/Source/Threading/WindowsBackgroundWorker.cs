@@ -10,10 +10,10 @@ namespace TrackIt.Utility.Threading
     public WindowsBackgroundWorker(WorkerThread workerThread)
     {
       _workerThread = workerThread;
-      InitializeBackgoundWorker();
+      InitializeBackgroundWorker();
     }
 
-    private void InitializeBackgoundWorker()
+    private void InitializeBackgroundWorker()
     {
       _backgroundWorker = new BackgroundWorker();
       _backgroundWorker.DoWork += new DoWorkEventHandler(backgroundWorker_DoWork);

@@ -15,7 +15,7 @@ namespace TrackIt.Utility.Threading
 
     public void Start()
     {
-      _startUpTimer = new Timer(); ;
+      _startUpTimer = new Timer();
       _startUpTimer.Interval = 50;
       _startUpTimer.Tick += new EventHandler(TimerEventProcessor);
       _startUpTimer.Start();
