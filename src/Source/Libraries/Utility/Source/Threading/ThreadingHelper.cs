@@ -8,13 +8,13 @@ namespace TrackIt.Utility.Threading
   {
     #region Fields
     private static WaitHandle[] EmptyWaits = new WaitHandle[1];
-    private static AutoResetEvent  EmptyAwait      = new AutoResetEvent(false);
-    private static WaitHandle[] EmptyWaits2 = new WaitHandle[1] { EmptyAwait };
+    private static AutoResetEvent  SignaledAwait      = new AutoResetEvent(false);
+    private static WaitHandle[] SignaledWaits = new WaitHandle[1] { SignaledAwait };
     #endregion
 
     static ThreadingHelper()
     {
-      EmptyAwait.Set();
+      SignaledAwait.Set();
     }
 
 
